@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 
@@ -43,9 +46,9 @@ namespace HolidayPort
 
         static string Full(string d)
         {
-            // The trailing backslash is trimmed so that "C:\Game\" and "C:\Game" compare equal,
+            // The trailing separator is trimmed so that "C:\Game\" and "C:\Game" compare equal,
             // and so that callers can append exactly one separator.
-            return Path.GetFullPath(d).TrimEnd('\\');
+            return Path.GetFullPath(d).TrimEnd(Path.DirectorySeparatorChar);
         }
 
         /// <remarks>
@@ -97,7 +100,7 @@ namespace HolidayPort
             bool aimed = target != null && GameDir.Valid(target);
             foreach (string source in sources)
             {
-                string src = Full(source) + "\\";
+                string src = Full(source) + Path.DirectorySeparatorChar;
                 List<string> files = new List<string>();
                 foreach (string d in Dirs)
                 {
@@ -106,7 +109,7 @@ namespace HolidayPort
                 }
                 foreach (string file in files)
                 {
-                    // The source prefix ends in one backslash, so rel starts directly with a
+                    // The source prefix ends in one separator, so rel starts directly with a
                     // folder name such as "MAPS\...".
                     string rel = file.Substring(src.Length);
                     // The first source wins. Sources are tried in the order given, so the game
@@ -117,7 +120,7 @@ namespace HolidayPort
                     if (target != null && File.Exists(Path.Combine(target, rel))) continue;
                     // When the target already holds a game, no savegames are fetched into it:
                     // of MAPS\ only TUTORIAL.MAP is taken.
-                    if (aimed && rel.StartsWith("MAPS\\", StringComparison.OrdinalIgnoreCase) &&
+                    if (aimed && rel.StartsWith("MAPS" + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) &&
                         !String.Equals(Path.GetFileName(rel), "TUTORIAL.MAP", StringComparison.OrdinalIgnoreCase)) continue;
                     plan[rel] = file;
                     bytes += new FileInfo(file).Length;
@@ -190,7 +193,7 @@ namespace HolidayPort
         {
             string maps = Path.Combine(dataDir, "MAPS");
             if (!Directory.Exists(maps)) yield break;
-            foreach (string f in Directory.GetFiles(maps, "*.map"))
+            foreach (string f in Directory.GetFiles(maps, "*.MAP"))
             {
                 if (!String.Equals(Path.GetFileName(f), "TUTORIAL.MAP", StringComparison.OrdinalIgnoreCase)) yield return f;
             }
@@ -302,7 +305,11 @@ namespace HolidayPort
 
         static string StartMenuDir()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "Holiday Island Port");
+            string programs = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
+            // Mono names no Start menu (an empty string); its links go below the user's
+            // application data instead of the current folder.
+            if (programs.Length == 0) programs = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            return Path.Combine(programs, "Holiday Island Port");
         }
 
         static string DesktopLink()
@@ -475,7 +482,7 @@ namespace HolidayPort
                 string p = Path.GetFullPath(Path.Combine(dir, f));
                 // Entries that resolve outside the install folder, such as ones climbing out with
                 // "..", are skipped, so a list line can never delete a file elsewhere.
-                if (!p.StartsWith(Path.GetFullPath(dir).TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase)) continue;
+                if (!p.StartsWith(Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)) continue;
                 if (File.Exists(p))
                 {
                     File.SetAttributes(p, FileAttributes.Normal);
@@ -499,8 +506,8 @@ namespace HolidayPort
             string installed = InstalledDir(out version);
             // The uninstall entry is removed only when it is missing or points at this folder.
             // Removing a second copy elsewhere leaves the entry of the current install in place.
-            if (installed == null || String.Equals(Path.GetFullPath(installed).TrimEnd('\\'),
-                                                   Path.GetFullPath(dir).TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+            if (installed == null || String.Equals(Path.GetFullPath(installed).TrimEnd(Path.DirectorySeparatorChar),
+                                                   Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
             {
                 Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
             }
@@ -513,7 +520,8 @@ namespace HolidayPort
         public static void Create(string lnk, string target, string workDir, string icon, string description, string arguments = "")
         {
             Directory.CreateDirectory(Path.GetDirectoryName(lnk));
-            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
+            // The shell's COM object on Windows; elsewhere a class with its ProgId beside the exe.
+            dynamic shell = Microsoft.VisualBasic.Interaction.CreateObject("WScript.Shell");
             try
             {
                 dynamic s = shell.CreateShortcut(lnk);
@@ -524,12 +532,250 @@ namespace HolidayPort
                 s.Description = description;
                 s.Save();
                 // The COM objects are released right away so the shortcut file is not held open.
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(s);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(s)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(s);
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(shell);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(shell)) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(shell);
             }
+        }
+    }
+
+    /// <summary>
+    /// Starts the setup window, or as the uninstall.exe that Install leaves behind, the uninstall.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>Installer and GameData write their log lines here.</summary>
+        public static readonly string LogFile = Path.Combine(Path.GetTempPath(), "HolidayPort_Setup.log");
+
+        [STAThread]
+        static void Main(string[] args)
+        {
+            bool uninstall = Array.IndexOf(args, "/uninstall") >= 0;
+            string version;
+            // The uninstaller removes the folder it sits in; the setup looks for the registered install.
+            string folder = uninstall ? Path.GetDirectoryName(Application.ExecutablePath) : Installer.InstalledDir(out version);
+            // The language chosen in the launcher wins over the system's.
+            if (folder != null) T.SetLanguage(PortSettings.Load(folder).UiLanguage);
+            if (uninstall && Array.IndexOf(args, "/silent") >= 0)
+            {
+                string result;
+                Uninstall(folder, true, out result);
+                Log(result);
+                return;
+            }
+            Application.EnableVisualStyles();
+            Application.Run(new SetupForm(uninstall ? folder : null));
+        }
+
+        public static void Log(string line)
+        {
+            // The data copy logs from its worker thread.
+            lock (LogFile) File.AppendAllText(LogFile, line + Environment.NewLine);
+        }
+
+        /// <summary>Whether the port or its launcher runs; their files can't be replaced then.</summary>
+        static bool Running()
+        {
+            return Process.GetProcessesByName("holiday_port").Length > 0 || Process.GetProcessesByName("HolidayLauncher").Length > 0;
+        }
+
+        /// <summary>
+        /// Installs the port into target, then copies the game data from the sources when copying.
+        /// False when the port is not installed; result is the text that ends the setup.
+        /// </summary>
+        public static bool Install(string target, bool desktop, IList<string> sources, bool copying, Action<long, long> progress, out string result)
+        {
+            if (Running()) { result = T.Get("setup_running"); return false; }
+            try { new Installer(Log).Install(target, desktop, true, copying); }
+            catch (Exception e) { result = T.Get("setup_failed", e.Message); return false; }
+            string data = GameData.DataDir(target);
+            if (copying)
+            {
+                // A failed copy leaves the port installed; the launcher can still be given a game folder.
+                try { GameData.Copy(sources, data, progress, Log); result = T.Get("data_done"); }
+                catch (Exception e) { result = T.Get("data_failed", e.Message); }
+                Installer.UpdateSize(target);
+            }
+            else result = T.Get(GameDir.Valid(data) ? "setup_done" : "data_nogame");
+            if (GameDir.Valid(data))
+            {
+                PortSettings settings = PortSettings.Load(target);
+                settings.DataDir = data;
+                settings.Save();
+            }
+            return true;
+        }
+
+        /// <summary>Opens the launcher of the install in target.</summary>
+        public static Process StartLauncher(string target)
+        {
+            return Process.Start(Path.Combine(target, Installer.LauncherExe));
+        }
+
+        /// <summary>
+        /// Removes the install in folder, its save games backed up first when backup is set.
+        /// False when nothing was removed; result is the text that ends the uninstall.
+        /// </summary>
+        public static bool Uninstall(string folder, bool backup, out string result)
+        {
+            if (Running()) { result = T.Get("setup_running"); return false; }
+            string saves = backup && GameData.CountSaveGames(GameData.DataDir(folder)) > 0 ? GameData.DefaultSaveBackup() : null;
+            try { new Installer(Log).Uninstall(folder, saves); }
+            catch (Exception e) { result = T.Get("setup_failed", e.Message); return false; }
+            result = saves != null ? T.Get("setup_removed_saves", saves) : T.Get("setup_removed");
+            return true;
+        }
+    }
+
+    /// <summary>The setup window; given an install folder, the uninstall window for it.</summary>
+    class SetupForm : Form
+    {
+        readonly string folder, installed;
+        readonly Panel banner = new Panel();
+        readonly TextBox target = new TextBox();
+        readonly CheckBox desktop = new CheckBox(), copy = new CheckBox(), saves = new CheckBox();
+        readonly Label source = new Label(), status = new Label();
+        readonly ProgressBar bar = new ProgressBar();
+        readonly Button go = new Button();
+        List<string> sources;
+        string picked;
+        long toCopy;
+        bool done;
+
+        public SetupForm(string folder)
+        {
+            this.folder = folder;
+            Text = T.Get("setup_title");
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            StartPosition = FormStartPosition.CenterScreen;
+            banner.Paint += delegate (object o, PaintEventArgs e) { Banner.Paint(e.Graphics, banner.ClientRectangle, T.Get("motto")); };
+            Put(banner, "", 0, 0, 560, 120);
+            int y = 136;
+            if (folder == null)
+            {
+                string version;
+                installed = Installer.InstalledDir(out version);
+                if (installed != null) { Put(new Label(), T.Get("setup_installed", version), 16, y, 528, 20); y += 24; }
+                Put(new Label(), T.Get("setup_target"), 16, y + 4, 130, 20);
+                Put(target, installed ?? Installer.DefaultDir(), 150, y, 290, 24);
+                target.Validated += delegate (object o, EventArgs e) { Follow(); };
+                Put(new Button(), T.Get("btn_browse"), 448, y - 1, 96, 26).Click += delegate (object o, EventArgs e)
+                {
+                    FolderBrowserDialog d = new FolderBrowserDialog();
+                    d.SelectedPath = target.Text;
+                    if (d.ShowDialog(this) == DialogResult.OK) { target.Text = d.SelectedPath; Follow(); }
+                };
+                y += 32;
+                Put(desktop, T.Get("setup_shortcut"), 16, y, 528, 24);
+                desktop.Checked = true;
+                y += 28;
+                Put(copy, T.Get("setup_source"), 16, y, 424, 24);
+                copy.Checked = true;
+                Put(source, "", 34, y + 26, 406, 36);
+                Put(new Button(), T.Get("btn_browse"), 448, y + 22, 96, 26).Click += delegate (object o, EventArgs e)
+                {
+                    FolderBrowserDialog d = new FolderBrowserDialog();
+                    d.Description = T.Get("source_pick");
+                    if (d.ShowDialog(this) != DialogResult.OK) return;
+                    string game = GameDir.Normalize(d.SelectedPath);
+                    if (game == null) { MessageBox.Show(this, T.Get("source_invalid"), Text); return; }
+                    picked = game;
+                    Follow();
+                };
+                y += 70;
+                Follow();
+            }
+            else
+            {
+                Banner.SetGameDir(GameData.DataDir(folder));
+                int count = GameData.CountSaveGames(GameData.DataDir(folder));
+                // Without save games there is nothing to back up, and the box stays hidden.
+                Put(saves, T.Get("uninst_saves", count, GameData.DefaultSaveBackup()), 16, y, 528, 40);
+                saves.Checked = true;
+                saves.Visible = count > 0;
+                go.Text = T.Get("setup_uninstall");
+                y += 48;
+            }
+            Put(bar, "", 16, y, 528, 16).Visible = false;
+            Put(status, "", 16, y + 22, 528, 40);
+            y += 70;
+            Put(go, go.Text, 328, y, 104, 28).Click += delegate (object o, EventArgs e) { Go(); };
+            Put(new Button(), T.Get("btn_close"), 440, y, 104, 28).Click += delegate (object o, EventArgs e) { Close(); };
+            ClientSize = new Size(Theme.S(560), Theme.S(y + 44));
+        }
+
+        /// <summary>Places a control at a position and size given for 96 dpi.</summary>
+        Control Put(Control c, string text, int x, int y, int w, int h)
+        {
+            c.Text = text;
+            c.SetBounds(Theme.S(x), Theme.S(y), Theme.S(w), Theme.S(h));
+            Controls.Add(c);
+            return c;
+        }
+
+        /// <summary>The source line and the button follow the target and a picked source.</summary>
+        void Follow()
+        {
+            string data = GameData.DataDir(target.Text);
+            sources = picked != null ? new List<string>(new string[] { picked }) : GameData.FindSources(target.Text);
+            Banner.SetGameDir(sources.Count > 0 ? sources[0] : null);
+            banner.Invalidate();
+            List<string> names = new List<string>();
+            foreach (string s in sources) names.Add(GameData.IsCd(s) ? T.Get("setup_source_cd", s) : s);
+            toCopy = GameData.SizeMb(sources, data);
+            if (sources.Count == 0) source.Text = T.Get(GameDir.Valid(data) ? "setup_source_have" : "setup_source_none");
+            else source.Text = T.Get(toCopy > 0 ? "setup_source_size" : "setup_source_done", String.Join(" + ", names.ToArray()), toCopy);
+            copy.Enabled = sources.Count > 0;
+            bool update = installed != null && String.Equals(Path.GetFullPath(installed).TrimEnd(Path.DirectorySeparatorChar),
+                                                             Path.GetFullPath(target.Text).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase);
+            go.Text = T.Get(update ? "setup_update" : "setup_install");
+        }
+
+        void Go()
+        {
+            string result;
+            if (folder != null)
+            {
+                done = Program.Uninstall(folder, saves.Visible && saves.Checked, out result);
+                status.Text = result;
+                go.Enabled = !done;
+                return;
+            }
+            if (done)
+            {
+                Program.StartLauncher(target.Text);
+                Close();
+                return;
+            }
+            string dir = target.Text;
+            bool link = desktop.Checked;
+            // Only what is left to copy is copied; with nothing left the data is there already.
+            bool copying = copy.Checked && sources.Count > 0 && toCopy > 0;
+            List<string> from = sources;
+            go.Enabled = false;
+            bar.Visible = copying;
+            status.Text = copying ? T.Get("data_copying", 0) : "";
+            Thread worker = new Thread(delegate ()
+            {
+                bool ok = Program.Install(dir, link, from, copying, delegate (long n, long total)
+                {
+                    int percent = total > 0 ? (int)(n * 100 / total) : 100;
+                    BeginInvoke((MethodInvoker)delegate { bar.Value = percent; status.Text = T.Get("data_copying", percent); });
+                }, out result);
+                BeginInvoke((MethodInvoker)delegate
+                {
+                    status.Text = result;
+                    done = ok;
+                    if (ok) go.Text = T.Get("setup_start");
+                    go.Enabled = true;
+                });
+            });
+            // The shell's COM object for the links wants a single-threaded apartment.
+            worker.SetApartmentState(ApartmentState.STA);
+            worker.Start();
         }
     }
 }

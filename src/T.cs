@@ -22,6 +22,12 @@ namespace HolidayPort
             else German = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "de";
         }
 
+        /// <summary>Text des Schlüssels in der aktuellen Sprache, mit args in {0}, {1} ….</summary>
+        public static string Get(string key, params object[] args)
+        {
+            return string.Format(S[key][German ? 0 : 1], args);
+        }
+
         /// <summary>
         /// Each entry holds the German text at index 0 and the English text at index 1, so every
         /// key needs both. The {0}, {1} placeholders must appear in both versions with the same
@@ -138,5 +144,34 @@ namespace HolidayPort
             { "shortcut_launcher", new[] { "Holiday Island Port", "Holiday Island Port" } },
             { "shortcut_uninstall", new[] { "Holiday Island Port entfernen", "Uninstall Holiday Island Port" } },
         };
+    }
+
+    /// <summary>Farben, Maße und Schrift der Fenster.</summary>
+    internal static class Theme
+    {
+        /// <summary>The dark background that the title picture fades into.</summary>
+        public static readonly Color Back = Color.FromArgb(20, 24, 32);
+        /// <summary>The light warm colour of the title.</summary>
+        public static readonly Color Accent = Color.FromArgb(255, 224, 170);
+        /// <summary>The colour of the tag.</summary>
+        public static readonly Color Brass = Color.FromArgb(205, 170, 90);
+        /// <summary>The line under the banner.</summary>
+        public static readonly Color Border = Color.FromArgb(70, 76, 88);
+
+        private static float dpi;
+
+        /// <summary>Eine für 96 dpi angegebene Größe, auf die dpi des Bildschirms umgerechnet.</summary>
+        public static int S(int px)
+        {
+            // The screen's dpi is read once; it does not change while the setup runs.
+            if (dpi == 0) using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) dpi = g.DpiX;
+            return (int)Math.Round(px * dpi / 96f);
+        }
+
+        /// <summary>Schrift für die Beschriftung des Banners.</summary>
+        public static Font Display(float size, FontStyle style)
+        {
+            return new Font("Segoe UI", size, style);
+        }
     }
 }
