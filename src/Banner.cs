@@ -38,7 +38,8 @@ namespace HolidayPort
                     // GDI+ needs the stream of Image.FromStream for the image's lifetime. Copying
                     // into a new Bitmap lets the stream close and leaves the file unlocked.
                     using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(path)))
-                        picture = new Bitmap(Image.FromStream(stream));
+                    using (Image image = Image.FromStream(stream))
+                        picture = new Bitmap(image);
                     break;
                 }
                 catch (Exception) { }

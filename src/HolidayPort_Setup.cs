@@ -164,14 +164,25 @@ namespace HolidayPort
                 using (FileStream i = new FileStream(kv.Value, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (FileStream o = new FileStream(dest, FileMode.CreateNew, FileAccess.Write))
                 {
-                    int n;
-                    while ((n = i.Read(buf, 0, buf.Length)) > 0)
+                    try
                     {
-                        o.Write(buf, 0, n);
-                        done += n;
-                        // Progress is reported after every chunk of up to 1 MiB, against the
-                        // planned total.
-                        if (progress != null) progress(done, total);
+                        int n;
+                        while ((n = i.Read(buf, 0, buf.Length)) > 0)
+                        {
+                            o.Write(buf, 0, n);
+                            done += n;
+                            // Progress is reported after every chunk of up to 1 MiB, against the
+                            // planned total.
+                            if (progress != null) progress(done, total);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // A part-written file would pass as copied on the next try, as Plan skips
+                        // existing files.
+                        o.Dispose();
+                        File.Delete(dest);
+                        throw;
                     }
                 }
                 // The source timestamps are kept on the copy.
@@ -765,6 +776,8 @@ namespace HolidayPort
                     int percent = total > 0 ? (int)(n * 100 / total) : 100;
                     BeginInvoke((MethodInvoker)delegate { bar.Value = percent; status.Text = T.Get("data_copying", percent); });
                 }, out result);
+                // Closing the window during the copy ends it; there is no window left to tell.
+                if (!IsHandleCreated) return;
                 BeginInvoke((MethodInvoker)delegate
                 {
                     status.Text = result;

@@ -91,6 +91,17 @@ namespace HolidayPort.Tests
         }
 
         [Fact]
+        public void CopyBrokenOffMidFileIsRedoneOnTheNextTry()
+        {
+            string cd = Temp.Game(Path.Combine(dir, "cd"));
+            File.WriteAllBytes(Path.Combine(cd, "DATA", "HAUSDATA.DAT"), new byte[(2 << 20) + 1]);
+            string target = Path.Combine(dir, "Spiel");
+            Assert.Throws<IOException>(delegate { GameData.Copy(new string[] { cd }, target, delegate (long n, long total) { throw new IOException("scratched"); }, null); });
+            GameData.Copy(new string[] { cd }, target, null, null);
+            Assert.Equal((2 << 20) + 1, new FileInfo(Path.Combine(target, "DATA", "HAUSDATA.DAT")).Length);
+        }
+
+        [Fact]
         public void CopyThatMakesNoWholeGameThrows()
         {
             string part = Path.Combine(dir, "part");
