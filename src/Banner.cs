@@ -68,8 +68,8 @@ namespace HolidayPort
 
                 // The last 80 scaled pixels fade into the background so the picture has no hard
                 // right edge. The +1 covers rounding gaps.
-                using (LinearGradientBrush left = new LinearGradientBrush(new RectangleF(dest.Right - Theme.S(80), r.Top, Theme.S(80), r.Height), Color.FromArgb(0, Theme.Back), Theme.Back, LinearGradientMode.Horizontal))
-                    g.FillRectangle(left, dest.Right - Theme.S(80), r.Top, Theme.S(80) + 1, r.Height);
+                using (LinearGradientBrush fade = new LinearGradientBrush(new RectangleF(dest.Right - Theme.S(80), r.Top, Theme.S(80), r.Height), Color.FromArgb(0, Theme.Back), Theme.Back, LinearGradientMode.Horizontal))
+                    g.FillRectangle(fade, dest.Right - Theme.S(80), r.Top, Theme.S(80) + 1, r.Height);
                 using (Font f = Theme.Display(22, FontStyle.Bold))
                 using (SolidBrush txt = new SolidBrush(Theme.Accent))
                     g.DrawString("PORT", f, txt, dest.Right + Theme.S(10), r.Top + r.Height / 2f - Theme.S(18));

@@ -97,7 +97,7 @@ namespace HolidayPort
             bytes = 0;
             // The MAPS filter applies only when the target already passes as a game directory. A
             // fresh target still gets every map from the source.
-            bool aimed = target != null && GameDir.Valid(target);
+            bool targetIsGame = target != null && GameDir.Valid(target);
             foreach (string source in sources)
             {
                 string src = Full(source) + Path.DirectorySeparatorChar;
@@ -120,7 +120,7 @@ namespace HolidayPort
                     if (target != null && File.Exists(Path.Combine(target, rel))) continue;
                     // When the target already holds a game, no savegames are fetched into it:
                     // of MAPS\ only TUTORIAL.MAP is taken.
-                    if (aimed && rel.StartsWith("MAPS" + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) &&
+                    if (targetIsGame && rel.StartsWith("MAPS" + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) &&
                         !String.Equals(Path.GetFileName(rel), "TUTORIAL.MAP", StringComparison.OrdinalIgnoreCase)) continue;
                     plan[rel] = file;
                     bytes += new FileInfo(file).Length;
@@ -360,13 +360,13 @@ namespace HolidayPort
             }
 
             // The uninstaller is this very exe. Copy ourselves, do not ship a second file.
-            string self2 = Application.ExecutablePath;
+            string setupExe = Application.ExecutablePath;
             string uninst = Path.Combine(dir, UninstallExe);
             // When running as the installed uninstall.exe, copying the file onto itself would
             // fail, so that copy is skipped.
-            if (!String.Equals(Path.GetFullPath(self2), Path.GetFullPath(uninst), StringComparison.OrdinalIgnoreCase))
+            if (!String.Equals(Path.GetFullPath(setupExe), Path.GetFullPath(uninst), StringComparison.OrdinalIgnoreCase))
             {
-                File.Copy(self2, uninst, true);
+                File.Copy(setupExe, uninst, true);
             }
             // The file is listed even when the copy was skipped, because it exists in the target
             // either way.
